@@ -23,5 +23,10 @@ public abstract class HostTest
 
     protected T Find<T>(string name) where T : Component => Host.Scene.Find<T>(name);
 
+    protected static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
+    }
+
     protected static object Field(object target, string name) => Scene.FieldOf(target.GetType(), name).GetValue(target);
 }
