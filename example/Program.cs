@@ -16,6 +16,8 @@ using UnityEngine.UI;
 public class Host
 {
     private const float FrameLength = 1 / 60f;
+    /// <summary>A user's action lasts three frames, so that at least one fixed step follows the frame that reads it.</summary>
+    private const int ActionFrames = 3;
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
     private readonly TextWriter output;
     private readonly bool paced;
@@ -119,7 +121,8 @@ public class Host
                 pixels.GetChild(index).gameObject.SendMessage("OnCollisionEnter", new Collision { relativeVelocity = new Vector3(0, Number(rest), 0) });
                 break;
             case "set":
-                Set(argument, rest);
+                string assignment = line.Trim().Substring(4);
+                Set(assignment.Substring(0, assignment.LastIndexOf(' ')), assignment.Substring(assignment.LastIndexOf(' ') + 1));
                 break;
             case "wait":
                 Wait(Number(argument));
@@ -134,7 +137,7 @@ public class Host
                 output.WriteLine("unknown command: " + line);
                 return;
         }
-        Frames(1);
+        Frames(ActionFrames);
     }
 
     private static float Number(string text) => float.Parse(text, Invariant);
@@ -158,13 +161,13 @@ public class Host
     private void Set(string path, string value)
     {
         string[] parts = path.Split('.');
-        Component component = Scene.Find(parts[0], parts[1]);
+        Component component = Scene.Find(string.Join(".", parts.Take(parts.Length - 2)), parts[parts.Length - 2]);
         if (component == null)
         {
             output.WriteLine("no component " + path);
             return;
         }
-        FieldInfo field = Scene.FieldOf(component.GetType(), parts[2]);
+        FieldInfo field = Scene.FieldOf(component.GetType(), parts[parts.Length - 1]);
         float[] numbers = field.FieldType == typeof(bool) ? null : value.Split(',').Select(Number).ToArray();
         object converted = field.FieldType == typeof(bool) ? bool.Parse(value)
             : field.FieldType == typeof(Vector3) ? new Vector3(numbers[0], numbers[1], numbers[2])

@@ -49,7 +49,7 @@ namespace UnityEngine
                 near = Math.Max(near, Math.Min(t1, t2));
                 far = Math.Min(far, Math.Max(t1, t2));
             }
-            if (near > far) return false;
+            if (near > far || far <= 0) return false;
             Vector3 point = transform.TransformPoint(origin + direction * near + center);
             hit = new RaycastHit { point = point, distance = Vector3.Distance(ray.origin, point), collider = this };
             return true;
