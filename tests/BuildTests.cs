@@ -94,6 +94,17 @@ public class BuildTests : HostTest
     }
 
     [Fact]
+    public void ABuildThatEndsWithoutYieldingDoesNotBlockTheNext()
+    {
+        Build(4, 3, 4);
+        Texture2D picture = Find<Image>("LocalImageProcessed").sprite.texture;
+        Assert.True(Builder.SetupBuildAdvanced(picture, 1, false, 0, 0, 0, Vector2.zero, Vector2.zero, Vector2.zero));
+        Assert.True(Builder.TryBuildImage());
+        Build(8, 4, 8);
+        Assert.Equal(32, ActiveBlocks.Length);
+    }
+
+    [Fact]
     public void ASmallerPictureDeactivatesTheExtraBlocks()
     {
         Build(8, 4, 8);
