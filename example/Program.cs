@@ -103,6 +103,13 @@ public class Host
             case "mouse":
                 Input.mousePosition = new Vector3(Number(argument), Number(rest), 0);
                 break;
+            case "release" when argument != "":
+                Vector3 target = new Vector3(Number(argument), Number(rest), 0);
+                Input.mousePosition = (Input.mousePosition + target) / 2;
+                Frames(1);
+                Input.mousePosition = target;
+                Input.SetMouseButton(0, false);
+                break;
             case "press":
             case "release":
                 Input.SetMouseButton(0, words[0] == "press");
