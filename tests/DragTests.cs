@@ -55,7 +55,7 @@ public class DragTests : HostTest
         Run(PointAt(Block(5).position), "press", "wait 0.1");
         Run($"release {Input.mousePosition.x + 100} {Input.mousePosition.y}");
         Assert.Null(Held);
-        Assert.True(Block(5).GetComponent<Rigidbody>().velocity.x > 0);
+        Assert.True(Block(5).GetComponent<Rigidbody>().velocity.x > 10);
     }
 
     [Fact]
