@@ -152,9 +152,7 @@ public class BuildImageFromObjects : MonoBehaviour
                     // below the minimum; e.g. 1 * 64 * 0.5 + 1 + 1 = 34.
                     float boundingBoxWidth = Mathf.Max(boundingBoxWidthMin, pixelObjectDimensions.x * sourceImage.width * imageScale + minPaddingLeftRight.x + minPaddingLeftRight.y);
                     float boundingBoxHeight = Mathf.Max(boundingBoxHeightMin, pixelObjectDimensions.y * sourceImage.height * imageScale + minPaddingDownUp.x + minPaddingDownUp.y);
-                    // Unlike width and height, only the front padding is multiplied by the scale
-                    // here, and the block depth is not.
-                    float boundingBoxDepth = Mathf.Max(boundingBoxDepthMin, pixelObjectDimensions.z + minPaddingFrontBack.x * imageScale + minPaddingFrontBack.y);
+                    float boundingBoxDepth = Mathf.Max(boundingBoxDepthMin, pixelObjectDimensions.z * imageScale + minPaddingFrontBack.x + minPaddingFrontBack.y);
 
                     if (keepFloorAtOrigin)
                     {
@@ -183,7 +181,7 @@ public class BuildImageFromObjects : MonoBehaviour
                         timeScaleManipulation.ToggleAllowTimeScaleChange(true);
                         timeScaleManipulation.TrySetTimeScale(lastTimeScale);
                     }
-                    ToggleAudioMuteOnCreatedPixelObjects(false, true);
+                    ToggleAudioMuteOnCreatedPixelObjects(muteImpactAudio, true);
                 }
 
                 Bounds boundingBox = placementBoundingBox.GetBounds();
@@ -193,7 +191,7 @@ public class BuildImageFromObjects : MonoBehaviour
             }
 
             offsetImageCenter += Vector3.right * 0.5f * (minPaddingLeftRight.x - minPaddingLeftRight.y);
-            offsetImageCenter += Vector3.up * 0.5f * minPaddingDownUp.x;
+            offsetImageCenter += Vector3.up * minPaddingDownUp.x;
             offsetImageCenter += Vector3.back * 0.5f * (minPaddingFrontBack.x - minPaddingFrontBack.y);
 
             Color[] pixelColors = sourceImage.GetPixels();
@@ -207,6 +205,7 @@ public class BuildImageFromObjects : MonoBehaviour
                 if (script != null)
                 {
                     script.SetUseVariationSettings(useVariationImpactAudio);
+                    script.ToggleMuteAudio(muteImpactAudio, false);
                     pixelObjectsAudioScripts.Add(script);
                 }
             }
@@ -239,7 +238,7 @@ public class BuildImageFromObjects : MonoBehaviour
                     pixelObjects[i].transform.localScale = new Vector3(imageScale, imageScale, imageScale);
                     // Centres the row horizontally around the parent and puts the first row half a
                     // block above it, all multiplied by imageScale.
-                    pixelObjects[i].transform.localPosition = new Vector3((offsetX + (pixelObjectDimensions.x - sourceImage.width) * 0.5f) * imageScale, (offsetY + pixelObjectDimensions.y * 0.5f) * imageScale, 0.0f * imageScale);
+                    pixelObjects[i].transform.localPosition = new Vector3((offsetX + (1.0f - sourceImage.width) * 0.5f) * pixelObjectDimensions.x * imageScale, (offsetY + 0.5f) * pixelObjectDimensions.y * imageScale, 0.0f * imageScale);
                     pixelObjects[i].transform.localRotation = Quaternion.identity;
 
                     // A property block sets a colour per block without creating a separate

@@ -180,8 +180,8 @@ public class DragRigidbodiesPhysically : MonoBehaviour
                     // be grabbed.
                     if (limitToDraggableRigidbodies == false || rayCastHit.collider.gameObject.GetComponent<IDraggable>() != null)
                     {
-                        draggedRB = rayCastHit.collider.gameObject.GetComponent<Rigidbody>();
-                        if (draggedRB)
+                        Rigidbody hitRB = rayCastHit.collider.gameObject.GetComponent<Rigidbody>();
+                        if (hitRB)
                         {
                             // Check for grab position and limit it to boundingbox;
                             Vector3 cutRayPosition = rayCastHit.point;
@@ -193,6 +193,7 @@ public class DragRigidbodiesPhysically : MonoBehaviour
                                 if (boundingBox.LimitPositionToBounds(cutRayPosition, boundingBoxChange) == cutRayPosition)
                                 {
                                     //Initialisere RB
+                                    draggedRB = hitRB;
                                     InitializeDragJoint(cutRayPosition);
                                 }
                             }
@@ -428,6 +429,11 @@ public class DragRigidbodiesPhysically : MonoBehaviour
 
             //Få angleInDegrees og RotationAxis fra quaternionen der er relativ rotation imellem de to frames.
             relativeRotation.ToAngleAxis(out angleInDegrees, out rotationAxis);
+            // ToAngleAxis gives 0 to 360 degrees; above 180 the shorter way round is the other way.
+            if (angleInDegrees > 180.0f)
+            {
+                angleInDegrees -= 360.0f;
+            }
 
             //Omregner til grader til rad/sek.
             angleInDegrees *= Mathf.Deg2Rad;

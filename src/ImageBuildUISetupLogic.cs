@@ -136,7 +136,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
         {
             lastUsedLocalPath = localImagePathInput.text;
             // The load is synchronous, unlike the online branch. A failure leaves the original
-            // texture null, but the preview is not cleared.
+            // texture null and clears the previews.
             currentLocalTextureNormal = imageLoading.TryLoadImageFromLocalPath(localImagePathInput.text);
 
             if (currentLocalTextureNormal != null)
@@ -144,6 +144,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
                 SetLocalImageOutput(currentLocalTextureNormal);
             } else
             {
+                SetLocalImageOutput(null);
                 if (uiConsole != null)
                 {
                     uiConsole.OutputMessage("Provided path is invalid.");
@@ -201,9 +202,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
         {
             if (image != null)
             {
-                // Sprite.Create takes the pivot as a normalized value, but this passes half the
-                // pixel size.
-                localImageOutputNormal.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(image.width * 0.5f, image.height * 0.5f));
+                localImageOutputNormal.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
                 if (interactionLogic != null)
                 {
                     interactionLogic.ToggleLocalImageSettingsInteraction(true);
@@ -232,7 +231,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
         {
             if (image != null)
             {
-                localImageOutputProcessed.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(image.width * 0.5f, image.height * 0.5f));
+                localImageOutputProcessed.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
             }
             else
             {
@@ -247,7 +246,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
         {
             if (image != null)
             {
-                onlineImageOutputNormal.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(image.width * 0.5f, image.height * 0.5f));
+                onlineImageOutputNormal.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
                 if (interactionLogic != null)
                 {
                     interactionLogic.ToggleOnlineImageSettingsInteraction(true);
@@ -273,7 +272,7 @@ public class ImageBuildUISetupLogic : MonoBehaviour
         {
             if (image != null)
             {
-                onlineImageOutputProcessed.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(image.width * 0.5f, image.height * 0.5f));
+                onlineImageOutputProcessed.sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
             }
             else
             {

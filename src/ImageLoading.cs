@@ -24,7 +24,10 @@ public class ImageLoading : MonoBehaviour
             byte[] fileData = File.ReadAllBytes(imagePath);
             // The 2x2 size is a placeholder; LoadImage resizes the texture to the image.
             Texture2D loadedTexture = new Texture2D(2, 2);
-            loadedTexture.LoadImage(fileData);
+            if (loadedTexture.LoadImage(fileData) == false)
+            {
+                return null;
+            }
 
             loadedTexture.wrapMode = TextureWrapMode.Clamp;
             // Point filtering keeps pixel edges sharp when scaled.
@@ -84,6 +87,7 @@ public class ImageLoading : MonoBehaviour
             Debug.Log("Invalid URL used for web request.");
         }
 
+        request.Dispose();
         // Cleared last so callers only see completion after the texture field is final.
         getTextureFromURLCoroutine = null;
     }

@@ -80,6 +80,10 @@ public class ScaleDownImage : MonoBehaviour
             }
         }
 
+        if (targetRenderTexture != null)
+        {
+            targetRenderTexture.Release();
+        }
         targetRenderTexture = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
         targetRenderTexture.Create();
 
@@ -141,7 +145,7 @@ public class ScaleDownImage : MonoBehaviour
         RenderTexture.active = prevRenderTexture;
 
         //-- Create a sprite with the downscaled image and place it on the UI
-        Sprite sprite = Sprite.Create(capturedImage, new Rect(0f, 0f, capturedImage.width, capturedImage.height), new Vector2(capturedImage.width * 0.5f, capturedImage.height * 0.5f));
+        Sprite sprite = Sprite.Create(capturedImage, new Rect(0f, 0f, capturedImage.width, capturedImage.height), new Vector2(0.5f, 0.5f));
         sprite.texture.filterMode = FilterMode.Point;
         imageUI.sprite = sprite;
     }
@@ -149,7 +153,9 @@ public class ScaleDownImage : MonoBehaviour
     public Texture2D DownScaleImage(Texture2D sourceImage, int maxResolution)
     {
         //-- Convert this texture into a sprite
-        image = Sprite.Create(sourceImage, new Rect(0f, 0f, sourceImage.width, sourceImage.height), new Vector2(sourceImage.width * 0.5f, sourceImage.height * 0.5f));
+        image = Sprite.Create(sourceImage, new Rect(0f, 0f, sourceImage.width, sourceImage.height), new Vector2(0.5f, 0.5f));
+        // The sprite no longer shows the cached source, so the next cached call starts afresh.
+        inputImage = null;
 
         //-- Setup the resolution
 
@@ -187,7 +193,7 @@ public class ScaleDownImage : MonoBehaviour
             cachedScaledVersions.Clear();
 
             //-- Convert this texture into a sprite
-            image = Sprite.Create(sourceImage, new Rect(0f, 0f, sourceImage.width, sourceImage.height), new Vector2(sourceImage.width * 0.5f, sourceImage.height * 0.5f));
+            image = Sprite.Create(sourceImage, new Rect(0f, 0f, sourceImage.width, sourceImage.height), new Vector2(0.5f, 0.5f));
         }
 
         if (scaledImage == null)

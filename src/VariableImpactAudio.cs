@@ -126,6 +126,7 @@ public class VariableImpactAudio : MonoBehaviour
                 
                 if (audioSourceInfo != null)
                 {
+                    audioSourceInfo.audioSource.mute = muteSounds;
                     audioSourceInfos.Add(audioSourceInfo);
                 }
             }

@@ -94,6 +94,21 @@ public class BuildTests : HostTest
     }
 
     [Fact]
+    public void TheBlockSizeAndTheScaleSetTheSpacingAndTheBoxDepth()
+    {
+        Build(4, 3, 4);
+        Texture2D picture = Find<Image>("LocalImageProcessed").sprite.texture;
+        Run("set Builder.BuildImageFromObjects.pixelObjectDimensions 2,1,1");
+        Assert.True(Builder.SetupBuildAdvanced(picture, 2, true, 0, 0, 0, Vector2.zero, Vector2.zero, new Vector2(2, 0)));
+        Assert.True(Builder.TryBuildImage());
+        Run("wait 0.1");
+        Assert.Equal(new Vector3(16, 6, 4), Box.size);
+        Assert.Equal(-6, ActiveBlocks[0].position.x, 4);
+        Assert.Equal(-2, ActiveBlocks[1].position.x, 4);
+        Assert.Equal(1, ActiveBlocks[0].position.y, 4);
+    }
+
+    [Fact]
     public void ABuildThatEndsWithoutYieldingDoesNotBlockTheNext()
     {
         Build(4, 3, 4);

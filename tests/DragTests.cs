@@ -71,6 +71,16 @@ public class DragTests : HostTest
     }
 
     [Fact]
+    public void WithoutABoundingBoxNothingIsGrabbedOrMovedWhileTimeIsFrozen()
+    {
+        Scene.FieldOf(typeof(DragRigidbodiesPhysically), "boundingBox").SetValue(Find<DragRigidbodiesPhysically>("Main Camera"), null);
+        Vector3 start = Block(5).position;
+        Run("slide TimeScale 0", PointAt(start), "press", "wait 0.1", PointAt(start, 100), "wait 0.2");
+        Assert.Null(Held);
+        Assert.Equal(start, Block(5).position);
+    }
+
+    [Fact]
     public void MissesAWallAHitOutsideTheBoxAndLetsGoWhenAWindowOpens()
     {
         Run(PointAt(new Vector3(3, 8, 11)), "press", "wait 0.1", "release");

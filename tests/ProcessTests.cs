@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,6 +37,21 @@ public class ProcessTests : HostTest
         Load(8, 4, 10);
         Assert.NotSame(first, Processed);
         Assert.Equal(5, Processed.height);
+    }
+
+    [Fact]
+    public void ADirectDownscaleOfAnotherPictureNeitherLeaksNorSpoilsTheCache()
+    {
+        Load(40, 20, 10);
+        Texture2D source = Find<Image>("LocalImage").sprite.texture;
+        RenderTexture target = Find<Camera>("CaptureCamera").targetTexture;
+        Texture2D other = new Texture2D(4, 4);
+        other.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray());
+        Find<ScaleDownImage>("CaptureCamera").DownScaleImage(other, 4);
+        Assert.Null(Field(target, "pixels"));
+
+        Run("slide LocalSize 20");
+        Assert.Equal(source.GetPixels()[41], Processed.GetPixels()[0]);
     }
 
     [Fact]

@@ -96,6 +96,16 @@ public class SimulationTests : HostTest
     }
 
     [Fact]
+    public void MutingReachesNewSourcesAndLastsThroughALargerBuild()
+    {
+        Run("set Builder.BuildImageFromObjects.muteImpactAudio true", "collide 0 50");
+        Assert.True(Sources(0)[0].mute);
+        Run("click OpenImageSelect", $"type LocalPath {LocalImageTests.WritePng(8, 4)}", "click FetchLocal", "slide LocalSize 8", "click BuildLocal", "wait 0.2", "collide 0 50", "collide 20 50");
+        Assert.True(Sources(0).All(s => s.mute));
+        Assert.True(Sources(20)[0].mute);
+    }
+
+    [Fact]
     public void VariationAppliesToEveryBlockAndToBlocksBuiltLater()
     {
         Run("toggle AudioVariation on", "collide 0 50");

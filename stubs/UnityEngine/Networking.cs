@@ -50,6 +50,9 @@ namespace UnityEngine.Networking
             return operation;
         }
 
+        /// <summary>Frees the downloaded bytes; a texture already taken from the handler stays.</summary>
+        public void Dispose() => downloadHandler.data = null;
+
         private Result Download()
         {
             try

@@ -93,6 +93,9 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Resize(width, height); }
 
         public bool Create() => true;
+
+        /// <summary>Frees the pixels, as Unity frees the texture's memory.</summary>
+        public void Release() => pixels = null;
     }
 
     public class Sprite : Object
